@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Net.Sockets;
+using System.IO;
+using System.Threading;
+
+namespace SocketMainCtrl
+{
+    public class MainSvrSocket
+    {
+        private static bool bLog = true;
+
+        private TcpClient client;
+        private NetworkStream ns;
+        private StreamReader reader;
+        private Thread recvThread;
+
+        const int iSleep = 500;
+        const int iChConut = 4;
+
+        public Queue<string> receiveData;
+
+        private string sClientIp { get; set; }
+        private string sClientName { set; get; }
+
+        private int iClientPort { get; set; }
+
+        public bool bConnection { get; set; }
+        public int[] iKelvinTemp {get;set;}
+
+        private static void WriteLine(string strData)
+        {
+            if(bLog == true)
+            {
+                Console.WriteLine("MainSvrSocket : " + strData);
+            }
+        }
+        private static void WriteLine(int iData)
+        {
+            if (bLog == true)
+            {
+                Console.WriteLine("MainSvrSocket : " + iData);
+            }
+        }
+
+        /// <summary>
+        /// Main Server와 Socket 을 한다.
+        /// </summary>
+        public MainSvrSocket(string clientName, string clientIP, int clientPort)
+        {
+            this.sClientName    = clientName;
+            this.sClientIp      = clientIP;
+            this.iClientPort    = clientPort;
+
+            this.iKelvinTemp    = new int[iChConut];
+            this.receiveData    = new Queue<string>();
+
+            // The connection is attempted at construction. Callers check bConnection to see
+            // whether it succeeded.
+            startOpen();
+        }
+
+        public void startOpen()
+        {
+            // Starts a receive thread only if none exists or the previous one has ended, so
+            // reconnecting does not add a second reader.
+            if(Open().Equals(true))
+            {
+                if(recvThread == null)
+                {
+                    Console.WriteLine("Thread1");
+                    recvThread = new Thread(new ThreadStart(RecvThread));
+                    recvThread.Start();
+                }
+                else if (recvThread.IsAlive == false)
+                {
+                    Console.WriteLine("Thread2");
+                    recvThread = new Thread(new ThreadStart(RecvThread));
+                    recvThread.Start();
+                }
+            }
+        }
+
+        private bool Open()
+        {
+            bConnection = false;
+            try
+            {
+                client = new TcpClient();
+
+                //비동기로 접속 시도    
+                if (client.ConnectAsync(this.sClientIp, this.iClientPort).Wait(iSleep) == false)
+                {
+                    bConnection = false;
+                    return bConnection;
+                }
+
+                ns       = client.GetStream();
+                reader   = new StreamReader(ns);
+
+                bConnection = true;
+            }
+            catch (Exception e)
+            {
+                bConnection = false;
+                Console.WriteLine("Open : " + e.ToString());
+            }
+            return bConnection;
+        }
+
+        /// <summary>
+        /// MainSvr와 Socket을 닫는다.
+        /// </summary>
+        public void Close()
+        {
+            // Does nothing when not connected, so recvThread, client and ns are only touched after
+            // a successful Open.
+            if (bConnection.Equals(true))
+            {
+                bConnection = false;
+
+                recvThread.Abort();
+                client.Close();
+                ns.Close();
+            }
+        }
+
+        private void RecvThread()
+        {
+            byte[] realData         = new byte[10240];
+            byte[] realData2         = new byte[10240];
+            int iIndex = 0;
+
+            while (client.Connected.Equals(true))
+            {
+                try
+                {
+                    // The scan covers all 10240 bytes, not just the count read. The buffer is
+                    // zeroed after every pass, so the bytes past this read are zero.
+                    if (ns.Read(realData, 0, realData.Length) != 0x00)
+                    {
+                        for(int i = 0; i < realData.Length; i++)
+                        {
+                            // Looks for an 8-byte start pattern anywhere in the buffer. The i + 7
+                            // bound keeps the lookahead inside the array. A match queues "start"
+                            // as well as any framed text.
+                            if (i + 7 < realData.Length &&
+                                (realData[i].Equals(0x30) && realData[i + 1].Equals(0x30) &&
+                                 realData[i + 2].Equals(0x5A) && realData[i + 3].Equals(0x53) &&
+                                 realData[i + 4].Equals(0x54) && realData[i + 5].Equals(0x41) &&
+                                 realData[i + 6].Equals(0x52) && realData[i + 7].Equals(0x54)))
+                            {
+                                receiveData.Enqueue("start");
+                            }
+
+                            // 0x02 opens a frame and resets the write index, so bytes before it
+                            // are discarded.
+                            if (realData[i].Equals(0x02))
+                            {
+                                iIndex = 0;
+                            }
+                            else if (realData[i].Equals(0x03))
+                            {
+                                // 0x03 closes a frame. The whole realData2 buffer is decoded, then
+                                // zeroed so the next frame starts from a clean buffer.
+                                string sMessage = Encoding.Default.GetString(realData2);
+                                receiveData.Enqueue(sMessage+"\r\n");
+                                WriteLine(sMessage);
+                                Array.Clear(realData2, 0, realData2.Length);
+                            }
+                            else if (iIndex < realData2.Length)
+                            {
+                                realData2[iIndex++] = realData[i];
+                            }
+                        }
+
+                        
+                        // State is reset after each read, so a frame split across two reads is not
+                        // joined.
+                        Array.Clear(realData, 0, realData.Length);
+                        Array.Clear(realData2, 0, realData2.Length);
+                        iIndex = 0;
+                    }
+                }
+                catch (ThreadInterruptedException e)
+                {
+                    bConnection = false;
+                    Console.WriteLine("ThreadInterruptedException Error Detected : " + e.ToString());
+                }
+                catch (IOException ex)
+                {
+                    Console.WriteLine("Error Detected : " + ex.ToString());
+                }
+                // Waits 500 ms between reads. The loop ends once the client reports it is no
+                // longer connected.
+                Thread.Sleep(iSleep);
+            }
+            bConnection = false;
+        }
+        /// <summary>
+        /// Kelvin Service에 값을 요청한다.
+        /// </summary>
+        public void Write(string str)
+        {
+            // Sends a fixed 9-byte frame: 0x02, eight command bytes, then 0x03. The str argument
+            // does not change the frame.
+            byte[] getByte = new byte[9];
+            try
+            {
+                getByte[0] = 0x02;
+                getByte[1] = 0x0e;
+                getByte[2] = 0x30;
+                getByte[3] = 0x30;
+
+                getByte[4] = 0x52;
+                getByte[5] = 0x43;
+                getByte[6] = 0x4F;
+                getByte[7] = 0x4D;
+
+                getByte[8] = 0x03;
+
+                // Nothing is sent when the stream cannot write. Only IOException is caught here.
+                if(ns.CanWrite == true)
+                {
+                    ns.Write(getByte, 0, getByte.Length);
+                }
+            }
+            catch (IOException ex)
+            {
+                Console.WriteLine("Error Detected : " + ex.ToString());
+            }
+        }
+    }
+}

@@ -40,7 +40,7 @@ namespace FIPProg
 
         //========================================
         //룸 INFO 
-        private RoomInfo[] _roomInfo = new RoomInfo[600];
+        private RoomInfo1[] _roomInfo = new RoomInfo1[600];
         private RoomInfo1[] _roomInfo1 = new RoomInfo1[600];
 
         //합쳐진 Display Room Number List
@@ -217,7 +217,7 @@ namespace FIPProg
             // tiles it fills, and may write up to index roomcount.
             for (int i = 0; i< iRoonCnt+1;i++)
             {
-                _roomInfo[i] = new RoomInfo();
+                _roomInfo[i] = new RoomInfo1();
                 _roomInfo1[i] = new RoomInfo1();
 
                 RoomGrid.Children.Add(_roomInfo1[i]);

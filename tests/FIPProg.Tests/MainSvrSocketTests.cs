@@ -84,6 +84,34 @@ namespace FIPProg.Tests
         }
 
         [Fact]
+        public void ReconnectsWithStartOpenAfterServerWentAway()
+        {
+            TcpListener listener = Listen(0);
+            int iPort = PortOf(listener);
+            MainSvrSocket sck = new MainSvrSocket("MainServer", "127.0.0.1", iPort);
+            listener.AcceptTcpClient().Close();
+            listener.Stop();
+
+            listener = Listen(iPort);
+            try
+            {
+                sck.startOpen();
+                Assert.True(sck.bConnection);
+                using (TcpClient server = listener.AcceptTcpClient())
+                {
+                    sck.Write("");
+                    Assert.Equal(Request, AnswerRequest(server, sck));
+                    AssertRecordQueued(sck);
+                    sck.Close();
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void PortWithNoListenerLeavesItUnconnected()
         {
             TcpListener listener = Listen(0);

@@ -628,9 +628,7 @@ namespace FIPProg
 
         public Boolean IsConnect()
         {
-            // Reports the result of the first connect in StartComm, not the live socket state.
-            // sendCommand sends nothing if that connect failed, even after a reconnect.
-            return bConnect;
+            return _MainSvrSck != null && _MainSvrSck.bConnection;
         }
         public void StartComm()
         {

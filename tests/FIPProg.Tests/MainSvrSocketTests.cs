@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
@@ -31,47 +30,32 @@ namespace FIPProg.Tests
         }
 
         /// <summary>
-        /// Reads what the client sent, answers with stray bytes and one framed record, and waits
-        /// until the client has queued two entries.
+        /// Accepts the client's link, checks the request that Write sends, answers with stray bytes
+        /// and one framed record, checks what the client queued, then closes the client.
         /// </summary>
-        private static byte[] AnswerRequest(TcpClient server, MainSvrSocket sck)
+        private static void AssertRequestAnswered(TcpListener listener, MainSvrSocket sck)
         {
-            NetworkStream ns = server.GetStream();
-            byte[] buffer = new byte[64];
-            Thread.Sleep(200);
-            byte[] request = buffer.Take(ns.Read(buffer, 0, buffer.Length)).ToArray();
-
-            byte[] reply = new byte[] { 0x41, 0x42, 0x02 }.Concat(Encoding.ASCII.GetBytes(Record)).Concat(new byte[] { 0x03 }).ToArray();
-            ns.Write(reply, 0, reply.Length);
-
-            Stopwatch watch = Stopwatch.StartNew();
-            while (sck.receiveData.Count < 2 && watch.ElapsedMilliseconds < 5000)
-            {
-                Thread.Sleep(50);
-            }
-            return request;
-        }
-
-        private static void AssertRecordQueued(MainSvrSocket sck)
-        {
-            Assert.Equal(2, sck.receiveData.Count);
-            Assert.Equal("start", sck.receiveData.Dequeue());
-            Assert.Equal(Record, sck.receiveData.Dequeue().TrimEnd('\0', '\r', '\n'));
-        }
-
-        [Fact]
-        public void ConnectsSendsRequestQueuesReplyAndCloses()
-        {
-            TcpListener listener = Listen(0);
             try
             {
-                MainSvrSocket sck = new MainSvrSocket("MainServer", "127.0.0.1", PortOf(listener));
                 Assert.True(sck.bConnection);
                 using (TcpClient server = listener.AcceptTcpClient())
                 {
+                    NetworkStream ns = server.GetStream();
                     sck.Write("");
-                    Assert.Equal(Request, AnswerRequest(server, sck));
-                    AssertRecordQueued(sck);
+                    byte[] buffer = new byte[64];
+                    Thread.Sleep(200);
+                    Assert.Equal(Request, buffer.Take(ns.Read(buffer, 0, buffer.Length)).ToArray());
+
+                    byte[] reply = new byte[] { 0x41, 0x42, 0x02 }.Concat(Encoding.ASCII.GetBytes(Record)).Concat(new byte[] { 0x03 }).ToArray();
+                    ns.Write(reply, 0, reply.Length);
+                    Stopwatch watch = Stopwatch.StartNew();
+                    while (sck.receiveData.Count < 2 && watch.ElapsedMilliseconds < 5000)
+                    {
+                        Thread.Sleep(50);
+                    }
+                    Assert.Equal(2, sck.receiveData.Count);
+                    Assert.Equal("start", sck.receiveData.Dequeue());
+                    Assert.Equal(Record, sck.receiveData.Dequeue().TrimEnd('\0', '\r', '\n'));
 
                     sck.Close();
                     Assert.False(sck.bConnection);
@@ -84,6 +68,13 @@ namespace FIPProg.Tests
         }
 
         [Fact]
+        public void ConnectsSendsRequestQueuesReplyAndCloses()
+        {
+            TcpListener listener = Listen(0);
+            AssertRequestAnswered(listener, new MainSvrSocket("MainServer", "127.0.0.1", PortOf(listener)));
+        }
+
+        [Fact]
         public void ReconnectsWithStartOpenAfterServerWentAway()
         {
             TcpListener listener = Listen(0);
@@ -93,22 +84,8 @@ namespace FIPProg.Tests
             listener.Stop();
 
             listener = Listen(iPort);
-            try
-            {
-                sck.startOpen();
-                Assert.True(sck.bConnection);
-                using (TcpClient server = listener.AcceptTcpClient())
-                {
-                    sck.Write("");
-                    Assert.Equal(Request, AnswerRequest(server, sck));
-                    AssertRecordQueued(sck);
-                    sck.Close();
-                }
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            sck.startOpen();
+            AssertRequestAnswered(listener, sck);
         }
 
         [Fact]

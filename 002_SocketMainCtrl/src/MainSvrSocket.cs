@@ -87,6 +87,11 @@ namespace SocketMainCtrl
             bConnection = false;
             try
             {
+                // The previous or failed client is closed before a new one replaces it.
+                if (client != null)
+                {
+                    client.Close();
+                }
                 client = new TcpClient();
 
                 //비동기로 접속 시도    
@@ -114,9 +119,9 @@ namespace SocketMainCtrl
         /// </summary>
         public void Close()
         {
-            // Does nothing when not connected, so recvThread, client and ns are only touched after
-            // a successful Open.
-            if (bConnection.Equals(true))
+            // Does nothing before the first successful Open, so recvThread, client and ns are set
+            // here. After the receive loop has ended they are still closed.
+            if (recvThread != null)
             {
                 bConnection = false;
 
@@ -151,7 +156,10 @@ namespace SocketMainCtrl
                                  realData[i + 4].Equals(0x54) && realData[i + 5].Equals(0x41) &&
                                  realData[i + 6].Equals(0x52) && realData[i + 7].Equals(0x54)))
                             {
-                                receiveData.Enqueue("start");
+                                lock (receiveData)
+                                {
+                                    receiveData.Enqueue("start");
+                                }
                             }
 
                             // 0x02 opens a frame and resets the write index, so bytes before it
@@ -162,10 +170,13 @@ namespace SocketMainCtrl
                             }
                             else if (realData[i].Equals(0x03))
                             {
-                                // 0x03 closes a frame. The whole realData2 buffer is decoded, then
-                                // zeroed so the next frame starts from a clean buffer.
-                                string sMessage = Encoding.Default.GetString(realData2);
-                                receiveData.Enqueue(sMessage+"\r\n");
+                                // 0x03 closes a frame. Only the iIndex bytes written since 0x02 are
+                                // decoded, then realData2 is zeroed.
+                                string sMessage = Encoding.Default.GetString(realData2, 0, iIndex);
+                                lock (receiveData)
+                                {
+                                    receiveData.Enqueue(sMessage+"\r\n");
+                                }
                                 WriteLine(sMessage);
                                 Array.Clear(realData2, 0, realData2.Length);
                             }
@@ -182,6 +193,11 @@ namespace SocketMainCtrl
                         Array.Clear(realData2, 0, realData2.Length);
                         iIndex = 0;
                     }
+                    else
+                    {
+                        // A read of 0 bytes means the server closed the link, so the loop ends.
+                        break;
+                    }
                 }
                 catch (ThreadInterruptedException e)
                 {
@@ -193,7 +209,7 @@ namespace SocketMainCtrl
                     Console.WriteLine("Error Detected : " + ex.ToString());
                 }
                 // Waits 500 ms between reads. The loop ends once the client reports it is no
-                // longer connected.
+                // longer connected, or a read returns 0.
                 Thread.Sleep(iSleep);
             }
             bConnection = false;

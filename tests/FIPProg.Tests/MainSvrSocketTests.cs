@@ -55,7 +55,7 @@ namespace FIPProg.Tests
                     }
                     Assert.Equal(2, sck.receiveData.Count);
                     Assert.Equal("start", sck.receiveData.Dequeue());
-                    Assert.Equal(Record, sck.receiveData.Dequeue().TrimEnd('\0', '\r', '\n'));
+                    Assert.Equal(Record + "\r\n", sck.receiveData.Dequeue());
 
                     sck.Close();
                     Assert.False(sck.bConnection);
@@ -82,6 +82,12 @@ namespace FIPProg.Tests
             MainSvrSocket sck = new MainSvrSocket("MainServer", "127.0.0.1", iPort);
             listener.AcceptTcpClient().Close();
             listener.Stop();
+            Stopwatch watch = Stopwatch.StartNew();
+            while (sck.bConnection && watch.ElapsedMilliseconds < 5000)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.False(sck.bConnection);
 
             listener = Listen(iPort);
             sck.startOpen();

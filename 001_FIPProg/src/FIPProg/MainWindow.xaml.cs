@@ -100,11 +100,10 @@ namespace FIPProg
 
             string strValue = MyIni.Read("serverport", WELTETIX.setup.SYSTEM);
 
-            // A port that does not parse skips StartComm. _MainSvrSck then stays null, and
-            // GetReceiveData below dereferences it.
+            // A port that does not parse skips StartComm, and _MainSvrSck then stays null.
             if (int.TryParse(strValue, out iValue))
             {
-                ComModule.mainSvrPort = Convert.ToInt16(strValue);
+                ComModule.mainSvrPort = iValue;
 
                 ComModule._main = this;
                 ComModule.StartComm();
@@ -147,13 +146,13 @@ namespace FIPProg
                     timerCnt = 0;
                     sendCommand();
                     Thread.Sleep(4000);
-                    if(ComModule._MainSvrSck.bConnection==true)
+                    if(ComModule.IsConnect())
                     {
                         // GetReceiveData touches WPF controls, so it must run on the Dispatcher
                         // thread, not here.
                         this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new MainWindow.UpdateDelegate(Receive_data));
                     }
-                    else
+                    else if (ComModule._MainSvrSck != null)
                     {
                         ComModule._MainSvrSck.startOpen();
                         Thread.Sleep(2000);
@@ -313,6 +312,11 @@ namespace FIPProg
         /// </summary>
         private void GetReceiveData()
         {
+            // Without a socket (port not parsed, or its creation failed) there is nothing to draw.
+            if (ComModule._MainSvrSck == null)
+            {
+                return;
+            }
              FlowDocument ResultDocument = new FlowDocument();
 
             Paragraph ResultP = new Paragraph();
@@ -327,7 +331,11 @@ namespace FIPProg
 
 
               
-                String strReceive = ComModule._MainSvrSck.receiveData.Dequeue();
+                String strReceive;
+                lock (ComModule._MainSvrSck.receiveData)
+                {
+                    strReceive = ComModule._MainSvrSck.receiveData.Dequeue();
+                }
                 if (strReceive == "start")
                 {
                     rCnt = 0;
@@ -687,8 +695,8 @@ namespace FIPProg
         public void Close()
         {
             IsRun = false;
-            // Assumes _MainSvrSck exists. It only closes a socket that reports itself connected.
-            if (_MainSvrSck.bConnection == true)
+            // Closes the socket whenever it exists, also after its receive loop has ended.
+            if (_MainSvrSck != null)
             {
                 _MainSvrSck.Close();
             }

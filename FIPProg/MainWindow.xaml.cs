@@ -34,7 +34,7 @@ namespace FIPProg
         {
             if (bLog)
             {
-                System.Console.WriteLine("MainWindow : " + iData); ;
+                System.Console.WriteLine("MainWindow : " + iData);
             }
         }
 
@@ -83,7 +83,7 @@ namespace FIPProg
 
         Thread recvThread;
         bool bThreadRun=false;
-        int iRoonCnt;
+        int iRoomCnt;
         public MainWindow()
         {
             InitializeComponent();
@@ -208,13 +208,13 @@ namespace FIPProg
                     timerCntLimit = 10;
                 }
             }
-            iRoonCnt = Convert.ToInt16(MyIni.Read("roomcount", WELTETIX.setup.ROOM));
+            iRoomCnt = Convert.ToInt16(MyIni.Read("roomcount", WELTETIX.setup.ROOM));
 
 
 
             // Creates roomcount+1 tiles, all collapsed. GetReceiveData only makes visible the
             // tiles it fills, and may write up to index roomcount.
-            for (int i = 0; i< iRoonCnt+1;i++)
+            for (int i = 0; i< iRoomCnt+1;i++)
             {
                 _roomInfo[i] = new RoomInfo1();
                 _roomInfo1[i] = new RoomInfo1();
@@ -366,9 +366,9 @@ namespace FIPProg
                     // at 0, 25 and 50. At 75 the loop stops.
                     for (iStart = 0; iStart < iArrayCnt - 25; )
                     {
-                        // displayCnt may reach iRoonCnt but not beyond, matching the tiles made in
+                        // displayCnt may reach iRoomCnt but not beyond, matching the tiles made in
                         // ComponentInit.
-                        if (iRoonCnt < displayCnt)
+                        if (iRoomCnt < displayCnt)
                         {
                             break;
                         }
@@ -612,7 +612,7 @@ namespace FIPProg
         {
             if (bLog)
             {
-                System.Console.WriteLine("ModuleCommunication : " + iData); ;
+                System.Console.WriteLine("ModuleCommunication : " + iData);
             }
         }
 

@@ -17,7 +17,7 @@ namespace SocketMainCtrl
         private Thread recvThread;
 
         const int iSleep = 500;
-        const int iChConut = 4;
+        const int iChCount = 4;
 
         public Queue<string> receiveData;
 
@@ -53,7 +53,7 @@ namespace SocketMainCtrl
             this.sClientIp      = clientIP;
             this.iClientPort    = clientPort;
 
-            this.iKelvinTemp    = new int[iChConut];
+            this.iKelvinTemp    = new int[iChCount];
             this.receiveData    = new Queue<string>();
 
             // The connection is attempted at construction. Callers check bConnection to see

@@ -424,9 +424,6 @@ namespace FIPProg
                         // field equals it are placed.
                         if ((strFloor == strRoomfloorNo) || (strFloor == "0"))
                         {
-                            // Integer division, so 23 rooms placed with 10 columns land at row 2,
-                            // column 3.
-                            double rowUnit = rCnt / iColumn;
                             _roomInfo1[displayCnt].RoomNum.Content = strRoomNo;
                             _roomInfo1[displayCnt].SetRoomType(strRestRoomType);
                             _roomInfo1[displayCnt].SetRoomStatus(strRoomCleanStatus);
@@ -454,8 +451,10 @@ namespace FIPProg
 
 
 
+                            // Integer division, so 23 rooms placed with 10 columns land at row 2,
+                            // column 3.
                             Grid.SetColumn(_roomInfo1[displayCnt], rCnt % iColumn);
-                            Grid.SetRow(_roomInfo1[displayCnt], Convert.ToInt16(Math.Truncate(rowUnit)));
+                            Grid.SetRow(_roomInfo1[displayCnt], rCnt / iColumn);
                             _roomInfo1[displayCnt].Visibility = System.Windows.Visibility.Visible;
 
                             rCnt++;

@@ -134,7 +134,7 @@ namespace SocketMainCtrl
         private void RecvThread()
         {
             byte[] realData         = new byte[10240];
-            byte[] realData2         = new byte[10240];
+            byte[] frameData         = new byte[10240];
             int iIndex = 0;
 
             while (client.Connected.Equals(true))
@@ -171,18 +171,18 @@ namespace SocketMainCtrl
                             else if (realData[i].Equals(0x03))
                             {
                                 // 0x03 closes a frame. Only the iIndex bytes written since 0x02 are
-                                // decoded, then realData2 is zeroed.
-                                string sMessage = Encoding.Default.GetString(realData2, 0, iIndex);
+                                // decoded, then frameData is zeroed.
+                                string sMessage = Encoding.Default.GetString(frameData, 0, iIndex);
                                 lock (receiveData)
                                 {
                                     receiveData.Enqueue(sMessage+"\r\n");
                                 }
                                 WriteLine(sMessage);
-                                Array.Clear(realData2, 0, realData2.Length);
+                                Array.Clear(frameData, 0, frameData.Length);
                             }
-                            else if (iIndex < realData2.Length)
+                            else if (iIndex < frameData.Length)
                             {
-                                realData2[iIndex++] = realData[i];
+                                frameData[iIndex++] = realData[i];
                             }
                         }
 
@@ -190,7 +190,7 @@ namespace SocketMainCtrl
                         // State is reset after each read, so a frame split across two reads is not
                         // joined.
                         Array.Clear(realData, 0, realData.Length);
-                        Array.Clear(realData2, 0, realData2.Length);
+                        Array.Clear(frameData, 0, frameData.Length);
                         iIndex = 0;
                     }
                     else
